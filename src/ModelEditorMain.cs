@@ -84,9 +84,9 @@ namespace DataModelEditorApp
 
             foreach (string dll in dlls)
             {
-                // Takes the file name after the last backslash. The first file in GetFiles order
+                // Takes the name after the last directory separator. The first file in GetFiles order
                 // whose name starts with the prefix wins.
-                int j = dll.LastIndexOf(@"\");
+                int j = dll.LastIndexOf(Path.DirectorySeparatorChar);
                 string name = dll.Substring(j + 1);
                 if (name.StartsWith("Korzh.EasyQuery.DataGates"))
                 {
@@ -102,7 +102,7 @@ namespace DataModelEditorApp
 
             foreach (string dll in dlls)
             {
-                int j = dll.LastIndexOf(@"\");
+                int j = dll.LastIndexOf(Path.DirectorySeparatorChar);
                 string name = dll.Substring(j + 1);
                 if (name.StartsWith("Korzh.EasyQuery.ConnectionDialogs"))
                 {
