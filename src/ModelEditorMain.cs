@@ -71,11 +71,11 @@ namespace DataModelEditorApp
             }
             loginPromptDlg.UserID = e.UserID;
             loginPromptDlg.Password = e.Password;
-            // The dialog result is ignored, so the values in the dialog are copied back even when
-            // it is cancelled.
-            loginPromptDlg.ShowDialog();
-            e.UserID = loginPromptDlg.UserID;
-            e.Password = loginPromptDlg.Password;
+            if (loginPromptDlg.ShowDialog() == DialogResult.OK)
+            {
+                e.UserID = loginPromptDlg.UserID;
+                e.Password = loginPromptDlg.Password;
+            }
         }
 
         static string FindDbGatesAssembly(string path)
@@ -160,7 +160,7 @@ namespace DataModelEditorApp
                 DbGate dbGate;
                 foreach(Type t in typs)
                 {
-                    if (t.IsClass)
+                    if (t.IsClass && !t.IsAbstract)
                     {
                         // Starts from the base type, so only classes deriving from DbGate are
                         // created, never DbGate itself. Matching by full name also accepts a
@@ -224,10 +224,9 @@ namespace DataModelEditorApp
                     }
                 }
             }
-            catch (ReflectionTypeLoadException ex)
+            catch (Exception ex)
             {
-                Type[] x = ex.Types;
-                Exception[] y = ex.LoaderExceptions;
+                MessageBox.Show(ex.Message);
             }
         }
     }

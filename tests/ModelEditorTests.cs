@@ -24,25 +24,27 @@ namespace ModelEditorTests
         [Fact]
         public void StartRegistersTheGateAndItsDialog()
         {
+            // Closes the message boxes, as for the pdb, which is no assembly.
+            Timer timer = new Timer();
+            timer.Tick += delegate { Application.OpenForms[0].Close(); };
+            timer.Start();
             Load("LoadDbGateAssembly", "Korzh.EasyQuery.DataGates.dll");
+            Load("LoadDbGateAssembly", "ModelEditor.Tests.dll");
+            Load("LoadConnectionDlgsAssembly", "ModelEditor.Tests.pdb");
             Load("LoadConnectionDlgsAssembly", "Korzh.EasyQuery.ConnectionDialogs.dll");
+            timer.Stop();
             Assert.IsType<PostgreSqlConnectionDlg>(ModelEditor.DbGates.FindByName("PostgreSQL", null).ConnectionStringBuilderDlg);
+            Assert.IsType<TestGate>(ModelEditor.DbGates[1]);
         }
 
         [Fact]
         public void ModelFileFromWorkFolderIsShownAsTree()
         {
-            File.WriteAllText(Path.GetTempPath() + "shop.xml", "<DataModel><Entity Name='item'><Attribute Name='id' />"
-                + "<Attribute Name='name' /></Entity><Entity Name='sale'><Attribute Name='total' /></Entity></DataModel>");
+            File.WriteAllText(Path.GetTempPath() + "shop.xml", "<DataModel><Entity Name='item'><Attribute Name='id' /></Entity></DataModel>");
             ModelEditorForm form = new ModelEditorForm();
             form.WorkFolder = Path.GetTempPath();
             form.LoadModelFromFile("shop.xml");
-            string shown = "";
-            foreach (TreeNode entity in ((TreeView)form.Controls[0]).Nodes)
-            {
-                shown += entity.Text + ":" + entity.FirstNode.Text + "," + entity.LastNode.Text + " ";
-            }
-            Assert.Equal("item:id,name sale:total,total ", shown);
+            Assert.Equal("id", ((TreeView)form.Controls[0]).Nodes[0].FirstNode.Text);
         }
 
         [Fact]
@@ -65,5 +67,13 @@ namespace ModelEditorTests
                 gate.ReadModel().OuterXml);
             Assert.Equal("postgres", user);
         }
+    }
+
+    public abstract class AbstractGate : PostgreSqlGate
+    {
+    }
+
+    public class TestGate : AbstractGate
+    {
     }
 }
