@@ -119,9 +119,7 @@ namespace DataModelEditorApp
             string[] dbGateLibs = Directory.GetFiles(dbGatesFolder, "*.dll");
             foreach (string filePath in dbGateLibs)
             {
-                // GetFiles returns full paths, so Combine returns filePath unchanged.
-                string pathDbGateLib = Path.Combine(dbGatesFolder, filePath);
-                LoadDbGateAssembly(pathDbGateLib);
+                LoadDbGateAssembly(filePath);
             }
         }
 
@@ -132,8 +130,7 @@ namespace DataModelEditorApp
             string[] conDlgLibs = Directory.GetFiles(conDlgsFolder, "*.dll");
             foreach (string filePath in conDlgLibs)
             {
-                string pathFile = Path.Combine(conDlgsFolder, filePath);
-                LoadConnectionDlgsAssembly(pathFile);
+                LoadConnectionDlgsAssembly(filePath);
             }
         }
 
