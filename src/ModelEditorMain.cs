@@ -21,25 +21,25 @@ namespace DataModelEditorApp
         {
             XPStyle.EnableVisualStyles();
 
-            string fileWorkPath = Path.GetDirectoryName(Application.ExecutablePath);
+            string exeFolder = Path.GetDirectoryName(Application.ExecutablePath);
             // The DataGates assembly is required and startup stops without it, while the
             // connection dialogs assembly is optional.
-            string pathDatagate = FindDbGatesAssembly(fileWorkPath);
+            string pathDatagate = FindDbGatesAssembly(exeFolder);
             if (pathDatagate == null)
             {
                 throw new Exception("Can not find Korzh.EasyQuery.DataGates assembly");
             }
             LoadDbGateAssembly(pathDatagate);
-            LoadDbGates(Path.Combine(fileWorkPath, @"dbgates\"));
+            LoadDbGates(Path.Combine(exeFolder, @"dbgates\"));
 
             // Dialogs are matched to gates by name, so every gate must be registered before any
             // dialog assembly is loaded.
-            string pathConnDlgs = FindConnectionDlgsAssembly(fileWorkPath);
+            string pathConnDlgs = FindConnectionDlgsAssembly(exeFolder);
             if (pathConnDlgs != null)
             {
                 LoadConnectionDlgsAssembly(pathConnDlgs);
             }
-            LoadConnectionDlgs(Path.Combine(fileWorkPath, @"connectiondlgs\"));
+            LoadConnectionDlgs(Path.Combine(exeFolder, @"connectiondlgs\"));
             
             ModelEditorForm f = new ModelEditorForm();
             for (int i = 0; i < args.Length; i++)
@@ -146,16 +146,16 @@ namespace DataModelEditorApp
         }
 
 
-        private static void LoadDbGateAssembly(string AssemblyPath)
+        private static void LoadDbGateAssembly(string assemblyPath)
         {
             // Any exception, including from GetTypes or one constructor, skips the remaining types
             // of this assembly and is only shown as a message.
             try
             {
-                Assembly ass = Assembly.LoadFrom(AssemblyPath);
-                Type[] typs = ass.GetTypes();
+                Assembly assembly = Assembly.LoadFrom(assemblyPath);
+                Type[] types = assembly.GetTypes();
                 DbGate dbGate;
-                foreach(Type t in typs)
+                foreach(Type t in types)
                 {
                     if (t.IsClass && !t.IsAbstract)
                     {
@@ -177,15 +177,15 @@ namespace DataModelEditorApp
             }
         }
 
-        private static void LoadConnectionDlgsAssembly(string AssemblyPath)
+        private static void LoadConnectionDlgsAssembly(string assemblyPath)
         {
             try
             {
-                Assembly ass = Assembly.LoadFrom(AssemblyPath);
-                Type[] typs = ass.GetTypes();
+                Assembly assembly = Assembly.LoadFrom(assemblyPath);
+                Type[] types = assembly.GetTypes();
                 IConnectionStringBuilderDlg conDlg;
                 DbGate dbGate;
-                foreach (Type t in typs)
+                foreach (Type t in types)
                 {
                     // Each type is tried on its own, so one failing dialog does not stop the rest
                     // of the assembly.
